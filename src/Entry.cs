@@ -69,7 +69,7 @@ namespace MiChangSheng.FlagMod
         {
             // Creates the settings window that the logged message points players to; the reference
             // is kept so OnDestroy can destroy it.
-            s_configManager = new ConfigurationManager.ConfigurationManager();
+            s_configManager = gameObject.AddComponent<ConfigurationManager.ConfigurationManager>();
 
             // The null-conditional means a missing Enabled entry logs null instead of throwing.
             Log.Logger?.LogDebug(BepInEx.MessageCenter.Enabled?.Value);

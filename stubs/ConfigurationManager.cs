@@ -10,7 +10,7 @@ namespace ConfigurationManager
     [BepInPlugin("com.bepis.bepinex.configurationmanager", "Configuration Manager", "1.0")]
     public class ConfigurationManager : BaseUnityPlugin
     {
-        public ConfigurationManager()
+        private void Awake()
         {
             WindowShown = true;
         }

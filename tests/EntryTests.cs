@@ -61,6 +61,7 @@ public class EntryTests : IDisposable
             Assert.Equal(defaultValue, entry.Value);
         }
         Assert.True(ConfigurationManager.ConfigurationManager.WindowShown);
+        Assert.NotNull(_plugin.gameObject.GetComponent<ConfigurationManager.ConfigurationManager>());
         Assert.True(_player.GetHasZhuYaoShuXin(1));
 
         UnityEngine.Object.Destroy(_plugin);
