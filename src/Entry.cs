@@ -38,7 +38,7 @@ namespace MiChangSheng.FlagMod
         /// Created in Awake; OnDestroy uses it to remove only the patches applied under ModId,
         /// leaving other plugins' patches in place.
         /// </summary>
-        private Harmony _hi;
+        private Harmony _harmony;
         /// <summary>
         /// Static so OnDestroy can destroy the component created in HackDependencies.
         /// </summary>
@@ -56,7 +56,7 @@ namespace MiChangSheng.FlagMod
             Options.Init(Config);
             // Scans this assembly for classes carrying HarmonyPatch and applies their prefixes and
             // postfixes under the ModId instance id.
-            _hi = Harmony.CreateAndPatchAll(Assembly.GetExecutingAssembly(), ModId);
+            _harmony = Harmony.CreateAndPatchAll(Assembly.GetExecutingAssembly(), ModId);
             Log.Logger.LogMessage("按F1打开小功能修改器设置");
 
             // Logs the two-letter UI language code, for example "zh" on a Chinese system.
@@ -79,7 +79,7 @@ namespace MiChangSheng.FlagMod
         {
             // Removes every patch applied under this instance's id, so game methods fall back to
             // their unpatched behaviour.
-            _hi.UnpatchSelf();
+            _harmony.UnpatchSelf();
 
             // Guards against the case where Awake stopped before HackDependencies assigned the
             // field.
