@@ -22,8 +22,7 @@ namespace MiChangSheng.FlagMod
                     {
                         // Characters with several readings always use the first one, so a given
                         // character always yields the same key.
-                        string pinyin = list[0];
-                        return pinyin;
+                        return list[0];
                     }
                 }
                 return e.ToString();
